@@ -304,15 +304,13 @@ namespace GarmeLix
                 }
 
                 // Values further than 1.5 standard deviations from the mean are dropped. For
-                // example, with a mean of 50 and a deviation of 2, only estimates strictly between
-                // 47 and 53 are kept. If all estimates are equal the deviation is 0, nothing
-                // passes the strict test, Average throws on the empty sequence, and the catch
-                // returns NaN.
+                // example, with a mean of 50 and a deviation of 2, only estimates from 47 to 53
+                // are kept. If all estimates are equal the deviation is 0 and all of them are kept.
                 const double TOLERANCE = 1.5;
                 double average = thicknessFreqs.Average();
                 double standardDeviation = MathUtils.GetStandardDeviation(thicknessFreqs.ToArray(), average);
 
-                return thicknessFreqs.Where(t => Math.Abs(t - average) < TOLERANCE * standardDeviation).Average();
+                return thicknessFreqs.Where(t => Math.Abs(t - average) <= TOLERANCE * standardDeviation).Average();
             }
             catch (Exception)
             {

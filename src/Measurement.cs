@@ -3,7 +3,6 @@ using System.Buffers;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
 using System.Drawing;
-using Privofen_Database_Lib.Modeles;
 using Privofen_Device_Lib.Models;
 using GarmeLix.Utils;
 
@@ -16,6 +15,11 @@ namespace GarmeLix
     /// </summary>
     public class Measurement
     {
+        /// <summary>
+        /// The number of frequencies of a reading, each one X/Y channel.
+        /// </summary>
+        public const int channelsNumber = 28;
+
         double[] xs;
         double[] ys;
         double[] amps;

@@ -1,5 +1,4 @@
 using System.Drawing.Text;
-using Privofen_Database_Lib.Modeles;
 using Privofen_Device_Lib.Models;
 using System.Collections.Generic;
 

@@ -23,6 +23,12 @@ namespace GarmeLix
             this.resetThreshold = resetThreshold;
         }
 
+        /// <summary>
+        /// A threshold of 0 disables the reset on a jump.
+        /// </summary>
+        public MovingAverageFilter(int depth) : this(depth, 0)
+        {
+        }
 
         public void Reset()
         {
@@ -65,9 +71,9 @@ namespace GarmeLix
         public double GetStdDev()
         {
          
-            // Unfilled zero slots are included in both sums.
-            double sumV = averagetable.Sum() / (depth - nbEmpty);
-            double sumSquares = averagetable.Sum(v => (v - sumV) * (v - sumV));
+            // Only the filled slots, from nbEmpty to depth, count in both sums.
+            double sumV = averagetable.Skip(nbEmpty).Sum() / (depth - nbEmpty);
+            double sumSquares = averagetable.Skip(nbEmpty).Sum(v => (v - sumV) * (v - sumV));
             if((depth - nbEmpty)>0)
                 return Math.Sqrt(sumSquares/(depth - nbEmpty));
 

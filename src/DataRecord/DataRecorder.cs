@@ -1,6 +1,5 @@
 using CsvHelper;
 using CsvHelper.Configuration;
-using Privofen_Device_Lib.Devices;
 using System.Globalization;
 
 namespace GarmeLix.DataRecord
