@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using GarmeLix.DataRecord;
-using GarmeLix.Popup;
 using GarmeLix.Utils;
 using GarmeLix.ViewModels;
 using Privofen_Database_Lib;

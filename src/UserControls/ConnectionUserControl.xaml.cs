@@ -1,5 +1,3 @@
-using Metalscope_Device_Lib.Device;
-using Metalscope_Device_Lib.Logger;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,9 +1,6 @@
 using CsvHelper;
 using CsvHelper.Configuration;
-using Metalscope_Device_Lib.Device;
-using Metalscope_Device_Lib.Json_IO;
 using GarmeLix.Utils;
-using GarmeLix.Views;
 using System.Windows;
 using System.Windows.Controls;
 

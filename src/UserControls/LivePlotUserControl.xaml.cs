@@ -1,7 +1,5 @@
 using LiveChartsCore;
 using LiveChartsCore.Measure;
-using Metalscope_Device_Lib.Device;
-using Metalscope_Device_Lib.Logger;
 using GarmeLix.Utils;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,7 +1,4 @@
-using Metalscope_Device_Lib.Device;
-using Metalscope_Device_Lib.Json_IO;
 using GarmeLix.ViewModels;
-using GarmeLix.Views;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using Metalscope_Database_Lib.Orm.Elements;
 
 namespace GarmeLix.ViewModels
 {

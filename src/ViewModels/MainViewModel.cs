@@ -245,6 +245,59 @@ namespace GarmeLix.ViewModels
         public Axis[] YAxes { get; set; }
 
         /// <summary>
+        /// The number of readings the live window shows.
+        /// </summary>
+        private const int LiveValuesCount = 100;
+
+        /// <summary>
+        /// Creates the chart collections, series and axes, starts with the first tab of each tab
+        /// control enabled, and resets the reading.
+        /// </summary>
+        public MainViewModel()
+        {
+            _observableValues = new ObservableCollection<ObservableValue>(Enumerable.Range(0, LiveValuesCount).Select(_ => new ObservableValue(0)));
+            _savedValues = new ObservableCollection<ObservableValue>();
+            _calValues = new ObservableCollection<ObservablePoint>();
+            _calAvgValues = new ObservableCollection<ObservablePoint>();
+            _calNewValues = new ObservableCollection<ObservablePoint>();
+            _calNewAvgValues = new ObservableCollection<ObservablePoint>();
+
+            Series = new ObservableCollection<ISeries>
+            {
+                new LineSeries<ObservableValue> { Name = "Average", Values = _observableValues },
+                new LineSeries<ObservableValue> { Name = "Frozen", Values = _savedValues }
+            };
+            XAxes = new[] { new Axis() };
+            YAxes = new[] { new Axis { Name = "Thickness (µm)" } };
+
+            CalSeries = new ObservableCollection<ISeries>
+            {
+                new ScatterSeries<ObservablePoint> { Name = "Stored", Values = _calValues },
+                new ScatterSeries<ObservablePoint> { Name = "Stored average", Values = _calAvgValues },
+                new ScatterSeries<ObservablePoint> { Name = "Frozen", Values = _calNewValues },
+                new ScatterSeries<ObservablePoint> { Name = "Current", Values = _calNewAvgValues }
+            };
+            CalXAxes = new[] { new Axis { Name = "Phase (rad)" } };
+            CalYAxes = new[] { new Axis { Name = "Thickness (µm)" } };
+            CalBigXAxes = new[] { new Axis { Name = "Phase (rad)" } };
+            CalBigYAxes = new[] { new Axis { Name = "Thickness (µm)" } };
+
+            TabItemConnectionImage = "pack://application:,,,/Resources/connection.png";
+            TabItemCalibrationImage = "pack://application:,,,/Resources/calibration.png";
+            TabItemDatabaseImage = "pack://application:,,,/Resources/database.png";
+            TabItemRecordImage = "pack://application:,,,/Resources/recording.png";
+            TabItemShareImage = "pack://application:,,,/Resources/share.png";
+            TabItemPlotImage = "pack://application:,,,/Resources/chart.png";
+            TabItemDatabaseEditImage = "pack://application:,,,/Resources/edit.png";
+            TabItemInfoImage = "pack://application:,,,/Resources/info.png";
+            SetLeftTabSelection(0);
+            SetMainTabSelection(0);
+
+            RecordingProgressVisibility = Visibility.Hidden;
+            Reset();
+        }
+
+        /// <summary>
         /// Reset the interface to default values.
         /// </summary>
         public void Reset()
