@@ -293,6 +293,7 @@ namespace GarmeLix.ViewModels
             SetLeftTabSelection(0);
             SetMainTabSelection(0);
 
+            SetMaterialEditing(false);
             RecordingProgressVisibility = Visibility.Hidden;
             Reset();
         }
