@@ -1,4 +1,6 @@
 using GarmeLix;
+using GarmeLix.DataRecord;
+using Privofen_Database_Lib.Model.Foil;
 
 namespace GarmeLix.Tests
 {
@@ -14,6 +16,37 @@ namespace GarmeLix.Tests
         }
 
         [Fact]
+        public void Connect_NormPlatesScaleAReadingByTheFactorsOfThePlatesAroundIt()
+        {
+            // Four plates whose amplitudes peak at rising frequencies; each plate's reference table
+            // is (p + 2) times its reading, so MainWindow's reference / reading factors are p + 2.
+            var plates = new List<NormMeasurement>();
+            var refPhases = new List<double[]>();
+            var names = new[] { "Cu", "Sn", "P4", "Fe" };
+            for (var p = 0; p < names.Length; p++)
+            {
+                var plate = Peaked(8 + 4 * p, 0.3 * p);
+                var refAmps = Enumerable.Range(0, 28).Select(j => (p + 2) * plate.GetAmp(j)).ToArray();
+                plates.Add(new NormMeasurement(names[p], plate)
+                {
+                    AmplitudeFactors = refAmps.Select((r, j) => r / plate.GetAmp(j)).ToArray()
+                });
+                refPhases.Add(plate.GetPhases().Select(v => v + 0.1).ToArray());
+            }
+            NormUtils.ComputePhaseFactors(plates, refPhases);
+            var reading = Peaked(14, 0.5);
+
+            var normed = new MeasurementFactory(reading, plates).MeasNormed;
+
+            // The reading's crossing lies between the Sn (factor 3) and P4 (factor 4) plates.
+            var share = (reading.GetIntegralXing().X - plates[1].IntegXfreq) / (plates[2].IntegXfreq - plates[1].IntegXfreq);
+            Assert.InRange(share, 0.01, 0.99);
+            for (var j = 0; j < 28; j++)
+                Assert.Equal(3 + share, normed.GetAmp(j) / reading.GetAmp(j), 6);
+            Assert.Same(reading, NormUtils.ApplyNorm(reading, new List<NormMeasurement>()));
+        }
+
+        [Fact]
         public async Task Measure_ReadingBetweenTwoSamplesGivesAThicknessBetweenThem()
         {
             using var shipped = new ShippedDatabase();
@@ -23,6 +56,97 @@ namespace GarmeLix.Tests
             var thickness = await shipped.Engine.CalculateFoilThickness(new MeasurementFactory(reading, new List<NormMeasurement>()).MeasNormed);
 
             Assert.InRange(thickness, 10.5, 24.5);
+        }
+
+        [Fact]
+        public void Alloys_AnAlloyWithoutSamplesDoesNotLoad()
+        {
+            using var shipped = new ShippedDatabase();
+            shipped.Engine.LoadMaterial(-1);
+            shipped.Db.AddFoilMaterial(new FoilMaterialModel { Name = "New alloy" }, out var id);
+
+            Assert.False(shipped.Engine.LoadMaterial(id));
+        }
+
+        [Fact]
+        public async Task Alloys_ACoatedAlloyIsCompletedFromTheReferenceSetAndMeasures()
+        {
+            using var shipped = new ShippedDatabase();
+            shipped.Engine.LoadMaterial(-1);
+            var thin = ShippedDatabase.Mix(shipped.ReferenceXY(10, 1), shipped.ReferenceXY(25, 1), 0.6);
+            var thick = ShippedDatabase.Mix(shipped.ReferenceXY(25, 1), shipped.ReferenceXY(50, 1), 0.5);
+            var alloy = shipped.AddAlloy("Coated", (16, ParseUtils.GetCSV(thin)), (37.5, ParseUtils.GetCSV(thick)));
+
+            Assert.True(shipped.Engine.LoadMaterial(alloy));
+
+            // The coatings that the alloy lacks are added after LoadMaterial returns; until they
+            // all are, the grid is incomplete and the reading gives 0 or NaN.
+            var measurement = new Measurement(ShippedDatabase.Mix(thin, thick, 0.5));
+            var thickness = double.NaN;
+            for (var wait = System.Diagnostics.Stopwatch.StartNew(); !(thickness > 0) && wait.Elapsed.TotalSeconds < 10;)
+                thickness = await shipped.Engine.CalculateFoilThickness(measurement);
+            Assert.InRange(thickness, 17, 36.5);
+        }
+
+        [Fact]
+        public void SampleCalibration_StoredShotsAreAveragedWithoutTheFarOne()
+        {
+            using var shipped = new ShippedDatabase();
+            shipped.Engine.LoadMaterial(-1);
+            var alloy = shipped.AddAlloy("Calibrated", (20, ""));
+            var batch = shipped.Db.GetFoilBatchesByProbe(shipped.Db.GetFoilProbesByMaterial(alloy)[0].Id)[0];
+            var shot = shipped.ReferenceXY(25, 0);
+            foreach (var factor in new[] { 0.98, 0.99, 1.01, 1.02, 3.0 })
+                shipped.Db.AddFoilMeasurement(new FoilMeasurementModel { BatchId = batch.Id, XYNormed = ParseUtils.GetCSV(shot.Select(v => v * factor).ToArray()) }, out _);
+
+            Assert.True(shipped.Engine.LoadMaterial(alloy));
+
+            var stored = ParseUtils.GetDoubleArray(shipped.Db.GetFoilBatchesByProbe(batch.ProbeId)[0].XYAvg);
+            for (var i = 0; i < shot.Length; i++)
+                Assert.Equal(shot[i], stored[i], 6);
+        }
+
+        [Fact]
+        public async Task Recording_StartWritesTheHeaderAndEachShotALine()
+        {
+            var path = Path.Combine(Directory.CreateTempSubdirectory("garmelix").FullName, "log.csv");
+            var recorder = new DataRecorder();
+
+            recorder.Start(path, 1);
+            await recorder.WriteRecord(new DataRecordItem(new DateTime(2026, 12, 1), "A", "B", "first", 21.5, 12.345));
+            await recorder.WriteRecord(new DataRecordItem(new DateTime(2026, 12, 1), "A", "B", "second", 21.5, 13));
+
+            var lines = File.ReadAllLines(path);
+            Assert.Equal("Timestamp;Global description A;Global description B;IndividualDescription;Temperature;Thickness (µm)", lines[0]);
+            Assert.Equal(3, lines.Length);
+            Assert.EndsWith($";A;B;first;{21.5:0.00};{12.345:0.00}", lines[1]);
+            Assert.EndsWith($";second;{21.5:0.00};{13:0.00}", lines[2]);
+        }
+
+        [Fact]
+        public async Task Recording_AveragesEveryNbItemsAvgShotsIntoOneLine()
+        {
+            var path = Path.Combine(Directory.CreateTempSubdirectory("garmelix").FullName, "log.csv");
+            var recorder = new DataRecorder();
+
+            recorder.Start(path, 3);
+            foreach (var thickness in new[] { 10.0, 11.0, 12.0 })
+                await recorder.WriteRecord(new DataRecordItem(DateTime.Now, "A", "B", "shot", 20 + thickness, thickness));
+
+            var lines = File.ReadAllLines(path);
+            Assert.Equal(2, lines.Length);
+            Assert.EndsWith($";shot;{31.0:0.00};{11.0:0.00}", lines[1]);
+        }
+
+        /// <summary>
+        /// A reading whose amplitude peaks at frequency index peak, with one phase throughout.
+        /// </summary>
+        private static Measurement Peaked(int peak, double phase)
+        {
+            var xy = new double[56];
+            for (var k = 0; k < 28; k++)
+                PolarUtils.PolarToRect(1000 + 8000 * Math.Exp(-(k - peak) * (k - peak) / 18.0), phase, out xy[2 * k], out xy[2 * k + 1]);
+            return new Measurement(xy);
         }
     }
 }

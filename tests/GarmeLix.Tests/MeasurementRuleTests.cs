@@ -1,4 +1,6 @@
+using System.Globalization;
 using GarmeLix;
+using GarmeLix.Utils;
 
 namespace GarmeLix.Tests
 {
@@ -16,6 +18,29 @@ namespace GarmeLix.Tests
         }
 
         [Fact]
+        public async Task Thickness_ReadingWithALowIntegralCrossingIsNotFoil()
+        {
+            using var shipped = new ShippedDatabase();
+            shipped.Engine.LoadMaterial(-1);
+            var weak = new Measurement(shipped.ReferenceXY(25, 1).Select(v => v / 100).ToArray());
+
+            Assert.InRange(weak.GetIntegralXing().Y, 1, 100000);
+            Assert.True(double.IsNaN(await shipped.Engine.CalculateFoilThickness(weak)));
+        }
+
+        [Fact]
+        public async Task Thickness_FewerThanTwoSamplesGiveZero()
+        {
+            using var shipped = new ShippedDatabase();
+            shipped.Engine.LoadMaterial(-1);
+            var xy = shipped.ReferenceXY(25, 0);
+            var alloy = shipped.AddAlloy("One sample", (25, ParseUtils.GetCSV(xy)));
+            shipped.Engine.LoadMaterial(alloy);
+
+            Assert.Equal(0, await shipped.Engine.CalculateFoilThickness(new Measurement(xy)));
+        }
+
+        [Fact]
         public void Filter_SpreadCountsOnlyTheFilledSlots()
         {
             var filter = new MovingAverageFilter(20, 2);
@@ -23,6 +48,38 @@ namespace GarmeLix.Tests
                 filter.Add(value);
 
             Assert.Equal(Math.Sqrt(0.0002), filter.GetStdDev(), 9);
+        }
+
+        [Fact]
+        public void Filter_AJumpAboveTheThresholdDropsTheHistory()
+        {
+            var filter = new MovingAverageFilter(5, 2);
+            foreach (var value in new[] { 10.0, 10.5, 9.5, 15.0 })
+                filter.Add(value);
+
+            Assert.Equal(1, filter.GetCount());
+            Assert.Equal(15, filter.Get());
+        }
+
+        [Fact]
+        public void Csv_ValuesWrittenWithADecimalCommaReadBackUnchanged()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var values = new[] { 1234.5678, -0.25, 3e-7, -98765.4321 };
+
+                // XYNormed is written as plain values, XYAvg as X;Y points.
+                Assert.StartsWith("1234,5678;", ParseUtils.GetCSV(values));
+                Assert.Equal(values, ParseUtils.GetDoubleArray(ParseUtils.GetCSV(values)));
+                var points = ParseUtils.CsvToPointArray(ParseUtils.GetCSV(new[] { new DataPoint(values[0], values[1]), new DataPoint(values[2], values[3]) }));
+                Assert.Equal(values, points.SelectMany(p => new[] { p.X, p.Y }));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -1,5 +1,6 @@
 using GarmeLix;
 using Privofen_Database_Lib;
+using Privofen_Database_Lib.Model.Foil;
 using Privofen_Device_Lib.Models;
 
 namespace GarmeLix.Tests
@@ -27,6 +28,20 @@ namespace GarmeLix.Tests
         {
             var probe = Db.GetFoilProbesByMaterial(1).Single(p => p.Thickness == thickness);
             return ParseUtils.GetDoubleArray(Db.GetFoilBatchesByProbe(probe.Id).Single(b => b.Coating == coating).XYAvg);
+        }
+
+        /// <summary>
+        /// Adds an alloy whose samples each have one coating-0 batch with the given XYAvg.
+        /// </summary>
+        internal long AddAlloy(string name, params (double Thickness, string XYAvg)[] samples)
+        {
+            Db.AddFoilMaterial(new FoilMaterialModel { Name = name }, out var id);
+            foreach (var (thickness, xyAvg) in samples)
+            {
+                Db.AddFoilProbe(new FoilProbeModel { MaterialId = id, Thickness = thickness }, out var probe);
+                Db.AddFoilBatch(new FoilBatchModel { ProbeId = probe, Coating = 0, XYAvg = xyAvg }, out _);
+            }
+            return id;
         }
 
         /// <summary>
