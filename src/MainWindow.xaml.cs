@@ -913,7 +913,7 @@ namespace GarmeLix
                 if (!result)
                     return;
 
-                File.Copy(@"Renlerex/foil.db", dialog.FileName);
+                File.Copy(@"Renlerex/foil.db", dialog.FileName, true);
             }
             catch (Exception exp)
             {
