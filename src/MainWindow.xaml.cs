@@ -913,6 +913,8 @@ namespace GarmeLix
                 if (!result)
                     return;
 
+                // The save dialog has already asked before replacing an existing file, so the
+                // copy overwrites it.
                 File.Copy(@"Renlerex/foil.db", dialog.FileName, true);
             }
             catch (Exception exp)
