@@ -27,9 +27,9 @@ namespace GarmeLix;
             var k = xs[0] - xs[^1];
             for (var i = 1; i < 5; i++)
             {
-                // Both halves of this test are the same, so only k < 0 is checked and a positive k
-                // never culls.
-                if ((k < 0 && xs[i] > xs[^(1 + i)]) || (k < 0 && xs[i] > xs[^(1 + i)]))
+                // A negative k culls where a point from the start passes its partner from the end
+                // upwards, a positive k where it passes it downwards.
+                if ((k < 0 && xs[i] > xs[^(1 + i)]) || (k > 0 && xs[i] < xs[^(1 + i)]))
                 {
                     leftCulledCount = i;
                     rightCulledCount = i;
@@ -41,7 +41,7 @@ namespace GarmeLix;
             k = ys[leftCulledCount] - ys[xs.Length - (1 + leftCulledCount)];
             for (var i = leftCulledCount + 1; i < 5; i++)
             {
-                if ((k < 0 && ys[i] > ys[xs.Length - (1 + leftCulledCount + i)]) || (k < 0 && ys[i] > ys[xs.Length - (1 + leftCulledCount + i)]))
+                if ((k < 0 && ys[i] > ys[xs.Length - (1 + leftCulledCount + i)]) || (k > 0 && ys[i] < ys[xs.Length - (1 + leftCulledCount + i)]))
                 {
                     leftCulledCount = i;
                     rightCulledCount = i;

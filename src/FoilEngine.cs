@@ -79,6 +79,10 @@ namespace GarmeLix
                                     batchValidCounter++;
                                 }
 
+                                // A batch with no measurement left has no average to store.
+                                if (batchValidCounter == 0)
+                                    throw new Exception("No measurement in batch");
+
                                 for (int i = 0; i < xynAvg.Length; i++)
                                 {
                                     xynAvg[i] = xynAvg[i] / batchValidCounter;
@@ -121,8 +125,9 @@ namespace GarmeLix
                     }
                 }
 
-                LoadedMaterialId = materialId;
-                loadedFoilProbes = new List<FoilProbe>();
+                // The probes are built aside and replace the loaded ones only once the whole
+                // material has loaded, so a failed load leaves the previous material in use.
+                List<FoilProbe> materialFoilProbes = new List<FoilProbe>();
 
                 // A reference load reads the same material again here, so loadedFoilProbes and
                 // namiFoilProbes hold separately built curves.
@@ -158,6 +163,9 @@ namespace GarmeLix
                                 batchValidCounter++;
                             }
 
+                            if (batchValidCounter == 0)
+                                throw new Exception("No measurement in batch");
+
                             for (int i = 0; i < xynAvg.Length; i++)
                             {
                                 xynAvg[i] = xynAvg[i] / batchValidCounter;
@@ -174,7 +182,7 @@ namespace GarmeLix
                     if (polarPoints.Count == 0)
                         throw new Exception("No batch in probe");
 
-                    loadedFoilProbes.Add(new FoilProbe(foilProbe.Thickness, polarPoints));
+                    materialFoilProbes.Add(new FoilProbe(foilProbe.Thickness, polarPoints));
                 }
 
                 // This reuses the normalizers fitted on the reference set, so they must already
@@ -182,7 +190,7 @@ namespace GarmeLix
                 // the reference curves.
                 for (int i = 0; i < normalizers.Length; i++)
                 {
-                    foreach (FoilProbe foilProbe in loadedFoilProbes)
+                    foreach (FoilProbe foilProbe in materialFoilProbes)
                     {
                         normalizers[i].Normalize(foilProbe.GetAmpPhases(i));
                     }
@@ -190,12 +198,14 @@ namespace GarmeLix
 
                 // A coated material is expected to hold one batch per probe; the remaining coating
                 // points are synthesised from the reference curves so both grids have the same
-                // shape.
+                // shape. They are all added before the material is used.
                 if (materialId != foilDB.GetFirstFoilMaterial().Id)
                 {
-                    AddDummyInterpolatedBatches(loadedFoilProbes);
+                    Task.Run(() => AddDummyInterpolatedBatches(materialFoilProbes)).Wait();
                 }
 
+                LoadedMaterialId = materialId;
+                loadedFoilProbes = materialFoilProbes;
                 userCorrections = new List<double[]>();
 
                 return true;
@@ -212,7 +222,7 @@ namespace GarmeLix
         /// either side by the same distances. The method stops at the first probe with no points or
         /// the first point that cannot be placed.
         /// </summary>
-        public async void AddDummyInterpolatedBatches(List<FoilProbe> foilProbes)
+        public async Task AddDummyInterpolatedBatches(List<FoilProbe> foilProbes)
         {
             foreach (FoilProbe probe in foilProbes)
             {
@@ -424,7 +434,7 @@ namespace GarmeLix
                         nextCoatingIndex = 1;
                         nextIndex = lIndex;
 
-                        if (!IsPointBetweenLines(polarPoint, foilProbes[lIndex].GetAmpPhases(freq)[lCoatingIndex], foilProbes[lIndex].GetAmpPhases(freq)[0], foilProbes[lIndex - 1].GetAmpPhases(freq)[lCoatingIndex], foilProbes[lIndex - 1].GetAmpPhases(freq)[0]))
+                        if (!IsPointBetweenLines(polarPoint, foilProbes[lIndex].GetAmpPhases(freq)[lCoatingIndex], foilProbes[lIndex].GetAmpPhases(freq)[1], foilProbes[lIndex - 1].GetAmpPhases(freq)[lCoatingIndex], foilProbes[lIndex - 1].GetAmpPhases(freq)[1]))
                         {
                             modRatio = 0;
                         }

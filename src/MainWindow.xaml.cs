@@ -344,7 +344,7 @@ namespace GarmeLix
                                 Id = 0,
                                 BatchId = batchId,
                                 DeviceId = serialNumber,
-                                TimeStamp = (long)DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalSeconds,
+                                TimeStamp = DateTimeOffset.Now.ToUnixTimeSeconds(),
                                 XYRaw = "",
                                 XYNormed = ParseUtils.GetCSV(m.GetXYs()),
                                 Temps = ParseUtils.GetCSV(m.GetTempAll().ToArray()),
@@ -458,13 +458,14 @@ namespace GarmeLix
                     displayer.SetSystemCalibrationStep((int)systemCalibrationStep);
                 }
 
-                // One-shot recording writes the first valid filtered reading after the button
-                // press, then clears the flag. Readings that are NaN or off-plate return earlier,
-                // so they never get recorded.
+                // One-shot recording clears the flag, then writes the first valid filtered reading
+                // after the button press, so a reading that arrives during the write is not
+                // recorded too. Readings that are NaN or off-plate return earlier, so they never
+                // get recorded.
                 if (recordingWriteNext)
                 {
-                    await dataRecorder.WriteRecord(new DataRecordItem(DateTime.Now, displayer.RecordingGlobalDescriptionA, displayer.RecordingGlobalDescriptionB, displayer.RecordingIndividualDescription, temperature, thicknessFiltered)).ConfigureAwait(false);
                     recordingWriteNext = false;
+                    await dataRecorder.WriteRecord(new DataRecordItem(DateTime.Now, displayer.RecordingGlobalDescriptionA, displayer.RecordingGlobalDescriptionB, displayer.RecordingIndividualDescription, temperature, thicknessFiltered)).ConfigureAwait(false);
                     displayer.RecordingProgressVisibility = Visibility.Hidden;
                     displayer.RecordingSingleShotEnabled = true;
                 }

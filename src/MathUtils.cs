@@ -303,19 +303,11 @@ public class MathUtils
     {
         double x = p.X - pC.X;
         double y = p.Y - pC.Y;
-        // Gives NaN when p equals pC. The sign flips push the result into the first quadrant
-        // around pC, which differs from the ratio method.
+        // Gives NaN when p equals pC. k is positive, so the result stays in the quadrant of p
+        // around pC.
         var k = width * height / Math.Sqrt((width * width * y * y) + (height * height * x * x));
         var cx = k * x;
-        if (x < 0)
-        {
-            cx = -cx;
-        }
         var cy = k * y;
-        if (y < 0)
-        {
-            cy = -cy;
-        }
         cx += pC.X;
         cy += pC.Y;
         return new PointF((float)cx, (float)cy);

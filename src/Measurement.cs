@@ -3,6 +3,7 @@ using System.Buffers;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
 using System.Drawing;
+using System.Globalization;
 using Privofen_Device_Lib.Models;
 using GarmeLix.Utils;
 
@@ -506,27 +507,27 @@ namespace GarmeLix
                     return 2;
 
                 j++;
-                // '.' is turned into ',' before parsing, so this relies on a culture whose decimal
-                // separator is a comma.
-                xs[k] = double.Parse(data[j].Replace('.', ','));
+                // ',' is turned into '.' and read in the invariant culture, so values written by
+                // ToCSV in any culture, or by ToCSVDL, read back unchanged.
+                xs[k] = double.Parse(data[j].Replace(',', '.'), CultureInfo.InvariantCulture.NumberFormat);
                 j++;
-                ys[k] = double.Parse(data[j].Replace('.', ','));
+                ys[k] = double.Parse(data[j].Replace(',', '.'), CultureInfo.InvariantCulture.NumberFormat);
                 j++;
-                amps[k] = double.Parse(data[j].Replace('.', ','));
+                amps[k] = double.Parse(data[j].Replace(',', '.'), CultureInfo.InvariantCulture.NumberFormat);
                 j++;
-                phases[k] = double.Parse(data[j].Replace('.', ','));
+                phases[k] = double.Parse(data[j].Replace(',', '.'), CultureInfo.InvariantCulture.NumberFormat);
                 j++;
             }
 
             for(int k = 0; k < tempSensors.Length; k++)
             {
-                tempSensors[k] = double.Parse(data[j].Replace('.', ','));
+                tempSensors[k] = double.Parse(data[j].Replace(',', '.'), CultureInfo.InvariantCulture.NumberFormat);
                 j++;
             }
 
             for(int k = 0; k < coils.Length; k++)
             {
-                coils[k] = double.Parse(data[j].Replace('.', ','));
+                coils[k] = double.Parse(data[j].Replace(',', '.'), CultureInfo.InvariantCulture.NumberFormat);
                 j++;
             }
 

@@ -240,11 +240,14 @@ namespace GarmeLix
             if (n1 == null)
                 return measurement.GetAmps();
 
-            // When integ is above every norm, n2 is the top norm and factor is extrapolated beyond
-            // 1. For example, IntegXfreq values of 100 and 200 with integ 250 give a factor of
-            // 1.5.
+            // When integ is above every norm, n1 and n2 are the two top norms and factor is
+            // extrapolated beyond 1. For example, IntegXfreq values of 100 and 200 with integ 250
+            // give a factor of 1.5. A single norm is both n1 and n2.
             if (n2 == null)
+            {
+                n1 = norms[Math.Max(norms.Count - 2, 0)];
                 n2 = norms[norms.Count - 1];
+            }
 
             double factor = 0;
             if (n1.IntegXfreq != n2.IntegXfreq)

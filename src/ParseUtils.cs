@@ -102,7 +102,7 @@ namespace GarmeLix
         }
         /// <summary>
         /// The value count must be a multiple of arraySize, or the last chunk reads past the end.
-        /// Unlike the other readers, commas are not converted here.
+        /// Like the other readers, commas are turned into points.
         /// </summary>
         public static List<double[]> GetDoubleArrayList(string csv, int arraySize)
         {
@@ -115,7 +115,7 @@ namespace GarmeLix
                 double[] d = new double[arraySize];
                 for (int j = 0; j < arraySize; j++)
                 {
-                    d[j] = double.Parse(strs[i + j], CultureInfo.InvariantCulture.NumberFormat);
+                    d[j] = double.Parse(strs[i + j].Replace(',', '.'), CultureInfo.InvariantCulture.NumberFormat);
                 }
                 r.Add(d);
             }

@@ -106,8 +106,9 @@ namespace GarmeLix.DataRecord
             if (nbLines >= NB_LINES_MAX)
             {
                 // For "log.csv", lines after the first 100,000 go to "log_1.csv", then to
-                // "log_2.csv".
-                this.path = this.originalPath.Replace(".csv", "_"+nbFiles+".csv");
+                // "log_2.csv". The number goes before the extension, whatever its case, or at the
+                // end of a name without one.
+                this.path = Path.Combine(Path.GetDirectoryName(this.originalPath), Path.GetFileNameWithoutExtension(this.originalPath) + "_" + nbFiles + Path.GetExtension(this.originalPath));
                 nbLines = 0;
                 nbFiles++;
                 CsvConfiguration config2 = new CsvConfiguration(CultureInfo.CurrentCulture) { Delimiter = ";" };

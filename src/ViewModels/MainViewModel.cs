@@ -775,7 +775,7 @@ namespace GarmeLix.ViewModels
                     SystemCalibrationTitle = "Error!";
                     SystemCalibrationImage = "pack://application:,,,/Resources/error.png";
                     SystemCalibrationStep = "Oops, something went wrong.\nPlease try again.";
-                    SystemCalibrationHint = "System calibration done.";
+                    SystemCalibrationHint = "";
                     SystemCalibrationAction = "RESTART";
                     SystemCalibrationAbortVisibility = Visibility.Hidden;
                     break;

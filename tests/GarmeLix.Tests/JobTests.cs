@@ -43,6 +43,14 @@ namespace GarmeLix.Tests
             Assert.InRange(share, 0.01, 0.99);
             for (var j = 0; j < 28; j++)
                 Assert.Equal(3 + share, normed.GetAmp(j) / reading.GetAmp(j), 6);
+
+            // Above every plate, the factors of the two plates with the highest crossings are
+            // extrapolated.
+            var high = Peaked(26, 0.5);
+            var top = plates.OrderBy(p => p.IntegXfreq).TakeLast(2).ToArray();
+            var past = (high.GetIntegralXing().X - top[0].IntegXfreq) / (top[1].IntegXfreq - top[0].IntegXfreq);
+            Assert.InRange(past, 1.01, 100);
+            Assert.Equal(top[0].AmplitudeFactors[0] + past * (top[1].AmplitudeFactors[0] - top[0].AmplitudeFactors[0]), new MeasurementFactory(high, plates).MeasNormed.GetAmp(0) / high.GetAmp(0), 6);
             Assert.Same(reading, NormUtils.ApplyNorm(reading, new List<NormMeasurement>()));
         }
 
@@ -59,13 +67,20 @@ namespace GarmeLix.Tests
         }
 
         [Fact]
-        public void Alloys_AnAlloyWithoutSamplesDoesNotLoad()
+        public async Task Alloys_AnAlloyThatCannotLoadLeavesTheLoadedOneInUse()
         {
             using var shipped = new ShippedDatabase();
             shipped.Engine.LoadMaterial(-1);
             shipped.Db.AddFoilMaterial(new FoilMaterialModel { Name = "New alloy" }, out var id);
+            var uncalibrated = shipped.AddAlloy("Uncalibrated", (20, ""));
 
             Assert.False(shipped.Engine.LoadMaterial(id));
+            Assert.False(shipped.Engine.LoadMaterial(uncalibrated));
+
+            // The batch without a measurement keeps its empty average.
+            Assert.Equal("", shipped.Db.GetFoilBatchesByProbe(shipped.Db.GetFoilProbesByMaterial(uncalibrated)[0].Id)[0].XYAvg);
+            Assert.Equal(1, shipped.Engine.LoadedMaterialId);
+            Assert.Equal(10, await shipped.Engine.CalculateFoilThickness(new Measurement(shipped.ReferenceXY(10, 0))), 6);
         }
 
         [Fact]
@@ -79,12 +94,8 @@ namespace GarmeLix.Tests
 
             Assert.True(shipped.Engine.LoadMaterial(alloy));
 
-            // The coatings that the alloy lacks are added after LoadMaterial returns; until they
-            // all are, the grid is incomplete and the reading gives 0 or NaN.
-            var measurement = new Measurement(ShippedDatabase.Mix(thin, thick, 0.5));
-            var thickness = double.NaN;
-            for (var wait = System.Diagnostics.Stopwatch.StartNew(); !(thickness > 0) && wait.Elapsed.TotalSeconds < 10;)
-                thickness = await shipped.Engine.CalculateFoilThickness(measurement);
+            // The coatings that the alloy lacks are all added by the time LoadMaterial returns.
+            var thickness = await shipped.Engine.CalculateFoilThickness(new Measurement(ShippedDatabase.Mix(thin, thick, 0.5)));
             Assert.InRange(thickness, 17, 36.5);
         }
 

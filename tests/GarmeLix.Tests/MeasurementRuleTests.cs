@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Globalization;
 using GarmeLix;
 using GarmeLix.Utils;
@@ -15,6 +16,19 @@ namespace GarmeLix.Tests
             var thickness = await shipped.Engine.CalculateFoilThickness(new Measurement(shipped.ReferenceXY(10, 0)));
 
             Assert.Equal(10, thickness, 6);
+        }
+
+        [Fact]
+        public async Task Thickness_ReadingJustPastTheUncoatedEdgeNearTheThickestSampleIsInterpolated()
+        {
+            using var shipped = new ShippedDatabase();
+            shipped.Engine.LoadMaterial(-1);
+            var uncoated = ShippedDatabase.Mix(shipped.ReferenceXY(25, 0), shipped.ReferenceXY(50, 0), 0.1);
+            var coated = ShippedDatabase.Mix(shipped.ReferenceXY(25, 1), shipped.ReferenceXY(50, 1), 0.1);
+
+            var thickness = await shipped.Engine.CalculateFoilThickness(new Measurement(uncoated.Select((v, i) => v + 0.6 * (v - coated[i])).ToArray()));
+
+            Assert.InRange(thickness, 25, 50);
         }
 
         [Fact]
@@ -75,11 +89,44 @@ namespace GarmeLix.Tests
                 Assert.Equal(values, ParseUtils.GetDoubleArray(ParseUtils.GetCSV(values)));
                 var points = ParseUtils.CsvToPointArray(ParseUtils.GetCSV(new[] { new DataPoint(values[0], values[1]), new DataPoint(values[2], values[3]) }));
                 Assert.Equal(values, points.SelectMany(p => new[] { p.X, p.Y }));
+                Assert.Equal(values, ParseUtils.GetDoubleArrayList(ParseUtils.GetCSV(new List<double[]> { values }), 4)[0]);
             }
             finally
             {
                 CultureInfo.CurrentCulture = culture;
             }
+        }
+
+        [Fact]
+        public void Csv_AReadingWrittenWithADecimalPointReadsBackUnchanged()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            try
+            {
+                var reading = new Measurement(Enumerable.Range(0, 56).Select(i => 1.5 + i).ToArray());
+                var back = new Measurement();
+
+                Assert.Equal(0, back.FromCSV(reading.ToCSV()));
+                Assert.Equal(reading.GetXYs(), back.GetXYs());
+                Assert.Equal(reading.GetPhases(), back.GetPhases());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void Geometry_CrossedEndsAreCulledAndProjectionsKeepTheirQuadrant()
+        {
+            // The first x lies past the last and the second before the one next to the last, so
+            // the two ends cross and count as if they were not there.
+            double[] xs = [10, 2, 3, 4, 5, 6, 7, 8, 9, 11, 12, 9.5];
+            double[] ys = Enumerable.Range(0, 12).Select(i => i * 1.0).ToArray();
+
+            Assert.Equal(AlgosUtils.GetXYInternalXing(xs[1..^1], ys[1..^1]), AlgosUtils.GetXYInternalXing(xs, ys));
+            Assert.Equal(new PointF(-2, -1), MathUtils.GetProjectionPointOnEllipse(new PointF(-4, -2), new PointF(0, 0), Math.Sqrt(8), Math.Sqrt(2)));
         }
     }
 }
