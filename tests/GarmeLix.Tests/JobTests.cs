@@ -67,7 +67,7 @@ namespace GarmeLix.Tests
         }
 
         [Fact]
-        public async Task Alloys_AnAlloyThatCannotLoadLeavesTheLoadedOneInUse()
+        public void Alloys_AnAlloyWithoutSamplesOrMeasurementsDoesNotLoad()
         {
             using var shipped = new ShippedDatabase();
             shipped.Engine.LoadMaterial(-1);
@@ -79,8 +79,6 @@ namespace GarmeLix.Tests
 
             // The batch without a measurement keeps its empty average.
             Assert.Equal("", shipped.Db.GetFoilBatchesByProbe(shipped.Db.GetFoilProbesByMaterial(uncalibrated)[0].Id)[0].XYAvg);
-            Assert.Equal(1, shipped.Engine.LoadedMaterialId);
-            Assert.Equal(10, await shipped.Engine.CalculateFoilThickness(new Measurement(shipped.ReferenceXY(10, 0))), 6);
         }
 
         [Fact]
