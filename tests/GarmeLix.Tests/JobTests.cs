@@ -147,6 +147,24 @@ namespace GarmeLix.Tests
             Assert.EndsWith($";shot;{31.0:0.00};{11.0:0.00}", lines[1]);
         }
 
+        [Fact]
+        public async Task Recording_PastTheLineLimitTheNextLinesGoToANumberedFileAndTheFirstIsKept()
+        {
+            var path = Path.Combine(Directory.CreateTempSubdirectory("garmelix").FullName, "log.CSV");
+            var recorder = new DataRecorder();
+
+            recorder.Start(path, 1);
+            // Writing 100,000 lines takes minutes: start at the last line before the limit.
+            typeof(DataRecorder).GetField("nbLines", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.SetValue(recorder, 99999);
+            await recorder.WriteRecord(new DataRecordItem(DateTime.Now, "A", "B", "last", 20, 10));
+            await recorder.WriteRecord(new DataRecordItem(DateTime.Now, "A", "B", "next", 20, 11));
+
+            Assert.EndsWith($";last;{20.0:0.00};{10.0:0.00}", File.ReadAllLines(path)[1]);
+            var next = File.ReadAllLines(Path.Combine(Path.GetDirectoryName(path)!, "log_1.CSV"));
+            Assert.Equal(2, next.Length);
+            Assert.EndsWith($";next;{20.0:0.00};{11.0:0.00}", next[1]);
+        }
+
         /// <summary>
         /// A reading whose amplitude peaks at frequency index peak, with one phase throughout.
         /// </summary>
