@@ -17,7 +17,7 @@ namespace GarmeLix
         private FoilDBHelper foilDB;
         public long LoadedMaterialId { get; set; }
 
-        private List<FoilProbe> namiFoilProbes;
+        private List<FoilProbe> referenceFoilProbes;
         private List<FoilProbe> loadedFoilProbes;
         private List<double[]> userCorrections;
 
@@ -32,14 +32,15 @@ namespace GarmeLix
         {
             try
             {
-                // if false its Nami so load all else load will add coatings to Nami measurements
+                // -1 loads the reference set; any other material has its missing coatings added
+                // from the reference curves.
                 if (materialId == -1)
                 {
                     // The first stored material is the uncoated reference set; it alone fits the
                     // normalizers, and every coated material is interpolated against its curves.
                     materialId = foilDB.GetFirstFoilMaterial().Id;
                     
-                    namiFoilProbes = new List<FoilProbe>();
+                    referenceFoilProbes = new List<FoilProbe>();
 
                     List<FoilProbeModel> foilProbes = foilDB.GetFoilProbesByMaterial(materialId);
 
@@ -100,7 +101,7 @@ namespace GarmeLix
                             polarPoints.Add(RectToPolar(CsvToPointArray(foilBatch.XYAvg), true));
                         }
 
-                        namiFoilProbes.Add(new FoilProbe(foilProbe.Thickness, polarPoints));
+                        referenceFoilProbes.Add(new FoilProbe(foilProbe.Thickness, polarPoints));
                     }
 
                     // Each frequency gets its own scaling, fitted on the points of all reference
@@ -111,14 +112,14 @@ namespace GarmeLix
                     {
                         List<DataPoint> amps = new List<DataPoint>();
 
-                        foreach (FoilProbe foilProbe in namiFoilProbes)
+                        foreach (FoilProbe foilProbe in referenceFoilProbes)
                         {
                             amps.AddRange(foilProbe.GetAmpPhases(i));
                         }
 
                         normalizers[i] = new Normalizer2D(amps);
 
-                        foreach (FoilProbe foilProbe in namiFoilProbes)
+                        foreach (FoilProbe foilProbe in referenceFoilProbes)
                         {
                             normalizers[i].Normalize(foilProbe.GetAmpPhases(i));
                         }
@@ -130,7 +131,7 @@ namespace GarmeLix
                 List<FoilProbe> materialFoilProbes = new List<FoilProbe>();
 
                 // A reference load reads the same material again here, so loadedFoilProbes and
-                // namiFoilProbes hold separately built curves.
+                // referenceFoilProbes hold separately built curves.
                 List<FoilProbeModel> foilProbesForParse = foilDB.GetFoilProbesByMaterial(materialId);
 
                 if (foilProbesForParse == null || foilProbesForParse.Count == 0)
@@ -233,7 +234,7 @@ namespace GarmeLix
                         return;
                     }
 
-                    double[] coatingInterpolation = await InterpolateWithCoating(probe.GetAmpPhases(i)[0], namiFoilProbes, i);
+                    double[] coatingInterpolation = await InterpolateWithCoating(probe.GetAmpPhases(i)[0], referenceFoilProbes, i);
 
                     if(coatingInterpolation is null)
                     {
@@ -244,21 +245,21 @@ namespace GarmeLix
                     // are the neighbours used for the blend.
                     int mindex = (int)coatingInterpolation[3];
 
-                    for (int j = 1; j < namiFoilProbes[mindex].GetAmpPhases(i).Count; j++)
+                    for (int j = 1; j < referenceFoilProbes[mindex].GetAmpPhases(i).Count; j++)
                     {
                         probe.GetAmpPhases(i).Add(
                             new DataPoint(
                                 InterpolateDistanceValue(
                                     coatingInterpolation[1],
-                                    namiFoilProbes[mindex - 1].GetAmpPhases(i)[j].X,
+                                    referenceFoilProbes[mindex - 1].GetAmpPhases(i)[j].X,
                                     coatingInterpolation[2],
-                                    namiFoilProbes[mindex - 1 + 1].GetAmpPhases(i)[j].X,
+                                    referenceFoilProbes[mindex - 1 + 1].GetAmpPhases(i)[j].X,
                                     coatingInterpolation[0] == 1),
                             InterpolateDistanceValue(
                             coatingInterpolation[1],
-                            namiFoilProbes[mindex - 1].GetAmpPhases(i)[j].Y,
+                            referenceFoilProbes[mindex - 1].GetAmpPhases(i)[j].Y,
                             coatingInterpolation[2],
-                            namiFoilProbes[mindex - 1 + 1].GetAmpPhases(i)[j].Y,
+                            referenceFoilProbes[mindex - 1 + 1].GetAmpPhases(i)[j].Y,
                             coatingInterpolation[0] == 1)));
                     }
                 }
