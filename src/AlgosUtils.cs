@@ -231,7 +231,7 @@ namespace GarmeLix;
         }
         internal static void GetIntegralXing(double[] ys, out PointF crossingPoint)
         {
-            GetIntegralXing(FREQ, ys, out var ip, out var _, out crossingPoint);
+            GetIntegralXing(FREQ, ys, out var _, out var _, out crossingPoint);
         }
         internal static PointF GetIntegralXing(double[] ys)
         {

@@ -253,13 +253,13 @@ namespace GarmeLix
                                     coatingInterpolation[1],
                                     referenceFoilProbes[mindex - 1].GetAmpPhases(i)[j].X,
                                     coatingInterpolation[2],
-                                    referenceFoilProbes[mindex - 1 + 1].GetAmpPhases(i)[j].X,
+                                    referenceFoilProbes[mindex].GetAmpPhases(i)[j].X,
                                     coatingInterpolation[0] == 1),
                             InterpolateDistanceValue(
                             coatingInterpolation[1],
                             referenceFoilProbes[mindex - 1].GetAmpPhases(i)[j].Y,
                             coatingInterpolation[2],
-                            referenceFoilProbes[mindex - 1 + 1].GetAmpPhases(i)[j].Y,
+                            referenceFoilProbes[mindex].GetAmpPhases(i)[j].Y,
                             coatingInterpolation[0] == 1)));
                     }
                 }
@@ -380,9 +380,8 @@ namespace GarmeLix
                     }
                     if (nextIndex != -1)
                         break;
-                        DataPoint polarPointLIJ = polarPoint;
-                    List<DataPoint> foilProbeLijAmpPhases = foilProbes[i].GetAmpPhases(freq);
-                    double dist1 = GetDistanceBetweenPoints(polarPointLIJ, foilProbeLijAmpPhases[foilProbeLijAmpPhases.Count - 1]);
+                    List<DataPoint> foilProbeAmpPhases = foilProbes[i].GetAmpPhases(freq);
+                    double dist1 = GetDistanceBetweenPoints(polarPoint, foilProbeAmpPhases[foilProbeAmpPhases.Count - 1]);
                     if (dist1 < smallestDistance || smallestDistance == -1)
                     {
                         smallestDistance = dist1;
@@ -397,9 +396,7 @@ namespace GarmeLix
                 {
                     for (int i = 0; i < foilProbes[foilProbes.Count - 1].GetAmpPhases(freq).Count;i++)
                     {
-                        DataPoint polarPointLIJ = polarPoint;
-                        List<FoilProbe> foilProbesLijAmpPhases = foilProbes;
-                        double dist1 = GetDistanceBetweenPoints(polarPointLIJ, foilProbesLijAmpPhases[foilProbesLijAmpPhases.Count - 1].GetAmpPhases(freq)[i]);
+                        double dist1 = GetDistanceBetweenPoints(polarPoint, foilProbes[foilProbes.Count - 1].GetAmpPhases(freq)[i]);
                         if (dist1 < smallestDistance || smallestDistance == -1)
                         {
                             smallestDistance = dist1;

@@ -78,7 +78,7 @@ namespace GarmeLix
             Version version = Assembly.GetExecutingAssembly().GetName().Version;
             Title = string.Format("{0} - v{1}.{2}", Title, version.Major, version.Minor);
             DataContext = displayer;
-            displayer.SoftwareVersion = string.Format("v{1}.{2}", Title, version.Major, version.Minor);
+            displayer.SoftwareVersion = string.Format("v{0}.{1}", version.Major, version.Minor);
 
             //set filter
             filter = new MovingAverageFilter(5, 2);
@@ -348,7 +348,7 @@ namespace GarmeLix
                                 XYRaw = "",
                                 XYNormed = ParseUtils.GetCSV(m.GetXYs()),
                                 Temps = ParseUtils.GetCSV(m.GetTempAll().ToArray()),
-                                BatteryLvl = (int)m.Battery,
+                                BatteryLvl = m.Battery,
                                 Latitude = 0,
                                 Longitude = 0,
                             }, out _);

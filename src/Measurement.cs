@@ -417,16 +417,10 @@ namespace GarmeLix
         /// </summary>
         public List<double> GetTempAll()
         {
-            double[] tempCoil = new double[coils.Length];
-            double[] tempTempSensors = new double[tempSensors.Length];
-
-            Array.Copy(coils, 0, tempCoil, 0, coils.Length);
-            Array.Copy(tempSensors, 0, tempTempSensors, 0, tempSensors.Length);
-
             List<double> tempAll = new List<double>();
-            tempAll.AddRange(tempCoil);
-            tempAll.AddRange(tempTempSensors);
-            tempAll.Add((double)tempPredicted);
+            tempAll.AddRange(coils);
+            tempAll.AddRange(tempSensors);
+            tempAll.Add(tempPredicted);
 
             return tempAll; 
         }

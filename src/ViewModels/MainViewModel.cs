@@ -511,7 +511,7 @@ namespace GarmeLix.ViewModels
             YAxes[0].MaxLimit = max + 2;
             // Ranges under 10 force the smallest step so a narrow axis still shows enough ticks.
             // In the example above, 7 < 10 sets ForceStepToMin.
-            if (((double?)YAxes[0].MaxLimit - (double?)YAxes[0].MinLimit) < 10d)
+            if ((YAxes[0].MaxLimit - YAxes[0].MinLimit) < 10d)
             {
                 YAxes[0].ForceStepToMin = true;
             }
@@ -693,7 +693,7 @@ namespace GarmeLix.ViewModels
         public void SetCalibrationWaitingMeas()
         {
             Console.Beep(500, 200);
-            CalibrationIcon = $"pack://application:,,,/Resources/calibrating_target_2.png";
+            CalibrationIcon = "pack://application:,,,/Resources/calibrating_target_2.png";
         }
 
         /// <summary>
