@@ -8,11 +8,6 @@ namespace GarmeLix;
     internal class AlgosUtils
     {
         /// <summary>
-        /// Test frequencies used as the x axis when only ys are given; ys passed with them must
-        /// hold 28 values in this order.
-        /// </summary>
-        private static double[] FREQ = [3, 4, 5, 6, 7, 9, 10, 12, 15, 20, 30, 40, 50, 60, 70.039, 80, 90, 100, 125, 150, 200, 250, 300, 352.941, 400, 500, 600, 720];
-        /// <summary>
         /// Splits the points into two chains, one on each side of the line from the minimum-x point
         /// to the maximum-x point, then merges them by x into one signed gap curve and returns
         /// where its running integrals cross.
@@ -231,11 +226,11 @@ namespace GarmeLix;
         }
         internal static void GetIntegralXing(double[] ys, out PointF crossingPoint)
         {
-            GetIntegralXing(FREQ, ys, out var _, out var _, out crossingPoint);
+            GetIntegralXing(NormUtils.freq, ys, out var _, out var _, out crossingPoint);
         }
         internal static PointF GetIntegralXing(double[] ys)
         {
-            GetIntegralXing(FREQ, ys, out var _, out var _, out var crossingPoint);
+            GetIntegralXing(NormUtils.freq, ys, out var _, out var _, out var crossingPoint);
             return crossingPoint;
         }
         internal static void GetIntegralXing(double[] xs, double[] ys, out PointF crossingPoint)
@@ -254,7 +249,7 @@ namespace GarmeLix;
                 return measurements;
             }
             // Every XYNormed must parse to at least 56 values.
-            var avgXY = new double[56];
+            var avgXY = new double[Measurement.channelsNumber * 2];
             foreach(var measurement in measurements)
             {
                 var xy = ParseUtils.GetDoubleArray(measurement.XYNormed);

@@ -59,7 +59,7 @@ namespace GarmeLix
                             {
                                 // 56 values hold 28 interleaved X,Y pairs, one pair per frequency,
                                 // matching the 28 normalizers and the 28 lists in FoilProbe.
-                                double[] xynAvg = new double[56];
+                                double[] xynAvg = new double[Measurement.channelsNumber * 2];
                                 int batchValidCounter = 0;
 
                                 
@@ -106,7 +106,7 @@ namespace GarmeLix
 
                     // Each frequency gets its own scaling, fitted on the points of all reference
                     // probes at that frequency and then applied to those same points.
-                    normalizers = new Normalizer2D[28];
+                    normalizers = new Normalizer2D[Measurement.channelsNumber];
 
                     for (int i = 0; i < normalizers.Length; i++)
                     {
@@ -147,7 +147,7 @@ namespace GarmeLix
                     {
                         if (foilBatch.XYAvg.Count() == 0)
                         {
-                            double[] xynAvg = new double[56];
+                            double[] xynAvg = new double[Measurement.channelsNumber * 2];
                             int batchValidCounter = 0;
 
                             List<FoilMeasurementModel> foilMeasurementModels = CleanFailMeasurements(foilDB.GetFoilMeasurementsByBatch(foilBatch.Id));
@@ -227,7 +227,7 @@ namespace GarmeLix
         {
             foreach (FoilProbe probe in foilProbes)
             {
-                for (int i = 0; i < 28; i++)
+                for (int i = 0; i < Measurement.channelsNumber; i++)
                 {
                     if (probe.GetAmpPhases(i).Count == 0)
                     {
@@ -573,7 +573,7 @@ namespace GarmeLix
         {
             Thickness = thickness;
 
-            AmpPhases = new List<DataPoint>[28];
+            AmpPhases = new List<DataPoint>[Measurement.channelsNumber];
 
             for (int i = 0; i < AmpPhases.Length; i++)
             {

@@ -35,12 +35,12 @@ namespace GarmeLix
 
         public Measurement()
         {
-            // 28 is the frequency count assumed by SetAmps, SetPhases and GetPolarPoints, which
-            // only accept or read 28 entries.
-            xs = new double[28];
-            ys = new double[28];
-            amps = new double[28];
-            phases = new double[28];
+            // channelsNumber is the frequency count assumed by SetAmps, SetPhases and
+            // GetPolarPoints, which only accept or read that many entries.
+            xs = new double[channelsNumber];
+            ys = new double[channelsNumber];
+            amps = new double[channelsNumber];
+            phases = new double[channelsNumber];
             coils = new double[2];
             tempSensors = new double[3];
             coilDiff = 0;
@@ -310,7 +310,7 @@ namespace GarmeLix
         /// </summary>
         public void SetAmps(double[] amps)
         {
-            if (amps == null || amps.Length != 28)
+            if (amps == null || amps.Length != channelsNumber)
                 return;
 
             Array.Copy(amps, this.amps, amps.Length);
@@ -321,7 +321,7 @@ namespace GarmeLix
 
         public void SetPhases(double[] phases)
         {
-            if (phases == null || phases.Length != 28)
+            if (phases == null || phases.Length != channelsNumber)
                 return;
 
             Array.Copy(phases, this.phases, phases.Length);
@@ -333,9 +333,9 @@ namespace GarmeLix
 
         public DataPoint[] GetPolarPoints()
         {
-            DataPoint[] dataPoints = new DataPoint[28];
+            DataPoint[] dataPoints = new DataPoint[channelsNumber];
 
-            for(int k = 0; k < 28; k++)
+            for(int k = 0; k < channelsNumber; k++)
                   dataPoints[k] = new DataPoint(xs[k],ys[k]);
 
             return PolarUtils.RectToPolar(dataPoints, true);
