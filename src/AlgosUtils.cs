@@ -46,24 +46,24 @@ namespace GarmeLix;
 
             // Both extremes are searched only inside the kept range, so culled ends can never
             // become the anchors of the split line.
-            var zeroXIndex = leftCulledCount;
+            var minXIndex = leftCulledCount;
             var min = xs[leftCulledCount];
             for (var i = leftCulledCount + 1; i < xs.Length - rightCulledCount; i++)
             {
                 if (xs[i] < min)
                 {
                     min = xs[i];
-                    zeroXIndex = i;
+                    minXIndex = i;
                 }
             }
-            var maxXindex = leftCulledCount;
+            var maxXIndex = leftCulledCount;
             var max = xs[leftCulledCount];
             for (var i = leftCulledCount + 1; i < xs.Length - rightCulledCount; i++)
             {
                 if (xs[i] > max)
                 {
                     max = xs[i];
-                    maxXindex = i;
+                    maxXIndex = i;
                 }
             }
 
@@ -73,11 +73,11 @@ namespace GarmeLix;
             {
                 // The two extreme points are left out of both lists because they are added as the
                 // first and last entries of the merged curve.
-                if (i != zeroXIndex && i != maxXindex)
+                if (i != minXIndex && i != maxXIndex)
                 {
                     // Points with a positive cross product against the min-to-max vector go to
                     // leftIndexes, the rest (including collinear ones) to rightIndexes.
-                    if (MathUtils.IsPointRightToVector(xs[zeroXIndex], ys[zeroXIndex], xs[maxXindex], ys[maxXindex], xs[i], ys[i]))
+                    if (MathUtils.IsPointRightToVector(xs[minXIndex], ys[minXIndex], xs[maxXIndex], ys[maxXIndex], xs[i], ys[i]))
                     {
                         var added = false;
                         // Insertion sort by x keeps each chain ascending, which the merge below
@@ -135,42 +135,42 @@ namespace GarmeLix;
             // end.
             var newXs = new double[positiveXs.Length + negativeXs.Length + 2];
             var newYs = new double[positiveXs.Length + negativeXs.Length + 2];
-            newXs[0] = xs[zeroXIndex];
-            newYs[0] = ys[zeroXIndex];
+            newXs[0] = xs[minXIndex];
+            newYs[0] = ys[minXIndex];
 
-            var indexArraySw = 0;
-            var indexArrayIn = 0;
+            var positiveIndex = 0;
+            var negativeIndex = 0;
             for (var i = 1; i < newXs.Length - 1; i++)
             {
                 // Two-way merge by x; when one chain is used up, the other one supplies the rest.
-                if (indexArrayIn == negativeXs.Length || (indexArraySw < positiveXs.Length && positiveXs[indexArraySw] < negativeXs[indexArrayIn]))
+                if (negativeIndex == negativeXs.Length || (positiveIndex < positiveXs.Length && positiveXs[positiveIndex] < negativeXs[negativeIndex]))
                 {
                     // Each point's value is its distance in y from the other chain, interpolated
                     // between that chain's neighbours, using the extreme points as ends when there
                     // is no neighbour.
-                    var xP1 = indexArrayIn == 0? xs[zeroXIndex] : negativeXs[indexArrayIn - 1];
-                    var yP1 = indexArrayIn == 0 ? ys[zeroXIndex] : negativeYs[indexArrayIn - 1];
-                    var xP2 = indexArrayIn == negativeXs.Length ? xs[maxXindex] : negativeXs[indexArrayIn];
-                    var yP2 = indexArrayIn == negativeXs.Length ? ys[maxXindex] : negativeYs[indexArrayIn];
-                    newXs[i] = positiveXs[indexArraySw];
-                    newYs[i] = positiveYs[indexArraySw] - MathUtils.GetLinearInterpolation(positiveXs[indexArraySw], xP1, yP1, xP2, yP2);
-                    indexArraySw++;
+                    var xP1 = negativeIndex == 0? xs[minXIndex] : negativeXs[negativeIndex - 1];
+                    var yP1 = negativeIndex == 0 ? ys[minXIndex] : negativeYs[negativeIndex - 1];
+                    var xP2 = negativeIndex == negativeXs.Length ? xs[maxXIndex] : negativeXs[negativeIndex];
+                    var yP2 = negativeIndex == negativeXs.Length ? ys[maxXIndex] : negativeYs[negativeIndex];
+                    newXs[i] = positiveXs[positiveIndex];
+                    newYs[i] = positiveYs[positiveIndex] - MathUtils.GetLinearInterpolation(positiveXs[positiveIndex], xP1, yP1, xP2, yP2);
+                    positiveIndex++;
                 }
                 else
                 {
-                    var xP1 = indexArraySw == 0? xs[zeroXIndex] : positiveXs[indexArraySw - 1];
-                    var yP1 = indexArraySw == 0 ? ys[zeroXIndex] : positiveYs[indexArraySw - 1];
-                    var xP2 = indexArraySw == positiveXs.Length ? xs[maxXindex] : positiveXs[indexArraySw];
-                    var yP2 = indexArraySw == positiveXs.Length ? ys[maxXindex] : positiveYs[indexArraySw];
-                    newXs[i] = negativeXs[indexArrayIn];
+                    var xP1 = positiveIndex == 0? xs[minXIndex] : positiveXs[positiveIndex - 1];
+                    var yP1 = positiveIndex == 0 ? ys[minXIndex] : positiveYs[positiveIndex - 1];
+                    var xP2 = positiveIndex == positiveXs.Length ? xs[maxXIndex] : positiveXs[positiveIndex];
+                    var yP2 = positiveIndex == positiveXs.Length ? ys[maxXIndex] : positiveYs[positiveIndex];
+                    newXs[i] = negativeXs[negativeIndex];
                     // The sign is flipped for the left chain, so both chains give gaps with the
                     // same orientation.
-                    newYs[i] = -negativeYs[indexArrayIn] + MathUtils.GetLinearInterpolation(negativeXs[indexArrayIn], xP1, yP1, xP2, yP2);
-                    indexArrayIn++;
+                    newYs[i] = -negativeYs[negativeIndex] + MathUtils.GetLinearInterpolation(negativeXs[negativeIndex], xP1, yP1, xP2, yP2);
+                    negativeIndex++;
                 }
             }
-            newXs[^1] = xs[maxXindex];
-            newYs[^1] = ys[maxXindex];
+            newXs[^1] = xs[maxXIndex];
+            newYs[^1] = ys[maxXIndex];
 
             GetIntegralXing(newXs, newYs, out var crossPoint);
             return crossPoint;
