@@ -92,7 +92,7 @@ namespace GarmeLix
             device.OnSerialNumber += Device_OnSerialNumber;
             device.OnComplete += Device_OnComplete;
             device.OnStatus += Device_OnStatus;
-            device.OnNormMeasurementsRead += Device_OnNormMeasurmentRead;
+            device.OnNormMeasurementsRead += Device_OnNormMeasurementsRead;
             device.OnError += Device_OnError;
             device.OnDisconnected += Device_OnDisconnected;
             device.OnDeviceScan += Device_OnDeviceScan;
@@ -486,7 +486,7 @@ namespace GarmeLix
             displayer.SetSerialNumber(serialNumber);
         }
 
-        private void Device_OnNormMeasurmentRead(object sender, NormMeasurementDModel[] normMeasurements)
+        private void Device_OnNormMeasurementsRead(object sender, NormMeasurementDModel[] normMeasurements)
         {
             // The list is pre-filled with nulls, so each slot can be assigned by enum value
             // regardless of the order the device reports them in. Plates the device does not
@@ -500,7 +500,7 @@ namespace GarmeLix
                 if (normMeasurements[i] != null)
                 {
 
-                    var refAmps = new double[NormUtils.freq.Length];
+                    var amplitudeFactors = new double[NormUtils.freq.Length];
                     // The device sends plate names as strings, and they must match
                     // NormUtils.NormMaterial names exactly. Enum.Parse throws for any other name.
                     var normMaterial = (int)Enum.Parse(typeof(NormUtils.NormMaterial), normMeasurements[i].Name);
@@ -510,11 +510,11 @@ namespace GarmeLix
 
                         //compute amp factors
                         for (var j = 0; j < NormUtils.freq.Length; j++)
-                            refAmps[j] = refAmpsList[normMaterial][j]/refMeasurement.GetAmp(j);
+                            amplitudeFactors[j] = refAmpsList[normMaterial][j]/refMeasurement.GetAmp(j);
                         this.normMeasurements[normMaterial] = new NormMeasurement(normMeasurements[i].Name, refMeasurement)
                         {
                             //assign amp and phase factors
-                            AmplitudeFactors = refAmps
+                            AmplitudeFactors = amplitudeFactors
                         };
                     }
                 }
@@ -657,28 +657,28 @@ namespace GarmeLix
             var probes = foilDB.GetFoilProbesByMaterial(materialId);
             foreach (var p in probes)
             {
-                // Despite its name, thicknessAvg sums mean phases. The point is then plotted at
-                // the mean phase over all stored measurements of the probe.
-                var thicknessAvg = 0.0;
-                var batches = foilDB.GetFoilMeasurementsByProbeAndCoating(p.Id, 0);
-                foreach (var b in batches)
+                // phaseSum adds up the mean phases, so the average point is plotted at the mean
+                // phase over all stored measurements of the probe.
+                var phaseSum = 0.0;
+                var measurements = foilDB.GetFoilMeasurementsByProbeAndCoating(p.Id, 0);
+                foreach (var m in measurements)
                 {
                     var phaseAvg = 0.0;
                     // Phase is taken as the mean over all channels of the stored normalised X/Y,
                     // matching how live points are placed.
-                    var xys = PolarUtils.RectToPolar(ParseUtils.CsvToPointArray(b.XYNormed), true);
+                    var xys = PolarUtils.RectToPolar(ParseUtils.CsvToPointArray(m.XYNormed), true);
                     foreach (var xy in xys)
                         phaseAvg += xy.Y;
                     phaseAvg /= xys.Length;
                     if(!avgOnly)
                         cal.Add(new DataPoint(phaseAvg, p.Thickness));
-                    thicknessAvg += phaseAvg;
+                    phaseSum += phaseAvg;
                 }
 
                 // Probes without stored measurements get no average point, which also avoids
                 // dividing by zero.
-                if (batches.Count > 0)
-                    calAvg.Add(new DataPoint(thicknessAvg / batches.Count, p.Thickness));
+                if (measurements.Count > 0)
+                    calAvg.Add(new DataPoint(phaseSum / measurements.Count, p.Thickness));
             }
 
             displayer.SetCalValues(cal, calAvg);
