@@ -72,8 +72,8 @@ namespace GarmeLix
         {
          
             // Only the filled slots, from nbEmpty to depth, count in both sums.
-            double sumV = averagetable.Skip(nbEmpty).Sum() / (depth - nbEmpty);
-            double sumSquares = averagetable.Skip(nbEmpty).Sum(v => (v - sumV) * (v - sumV));
+            double mean = averagetable.Skip(nbEmpty).Sum() / (depth - nbEmpty);
+            double sumSquares = averagetable.Skip(nbEmpty).Sum(v => (v - mean) * (v - mean));
             if((depth - nbEmpty)>0)
                 return Math.Sqrt(sumSquares/(depth - nbEmpty));
 
